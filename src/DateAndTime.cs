@@ -58,7 +58,7 @@ namespace DALSATIX
             double J = Conversion.Int(80d * L0 / 2447d);
             double D1 = L0 - Conversion.Int(2447d * J / 80d);
             double L1 = Conversion.Int(J / 11d);
-            double M0 = (J + 2d - 12d) * L1;
+            double M0 = J + 2d - 12d * L1;
             double Y = 100d * (N - 49d) + I0 + L1;
             // Converting Y, M0 and D1 to int rounds values that are already whole. DateTime throws
             // if a component falls outside its valid range.

@@ -50,11 +50,11 @@ namespace DALSATIX
             return value;
         }
 
-        public static bool NotEmpty(string value) {
+        public static bool NotEmpty(this string value) {
             return !IsNullOrEmpty(value);
         }
 
-        public static bool IsNullOrEmpty(string value) {
+        public static bool IsNullOrEmpty(this string value) {
             return string.IsNullOrEmpty(value);
         }
 
@@ -271,7 +271,7 @@ namespace DALSATIX
             return WeekStart(value).AddDays(6);
         }
 
-        public static System.DateTime BroadcastWeekStart(System.DateTime value) {
+        public static System.DateTime BroadcastWeekStart(this System.DateTime value) {
             value = value.AddDays(0 - (int) value.DayOfWeek);
             value = value.AddDays(1);
             return value;
@@ -343,7 +343,7 @@ namespace DALSATIX
             return value >= min && value <= max;
         }
 
-        public static bool Between(int value, int min, int max) {
+        public static bool Between(this int value, int min, int max) {
             return value >= min && value <= max;
         }
 
@@ -363,7 +363,7 @@ namespace DALSATIX
             return value >= min && value <= max;
         }
 
-        public static bool Between(System.DateTime value, System.DateTime min, System.DateTime max) {
+        public static bool Between(this System.DateTime value, System.DateTime min, System.DateTime max) {
             return value.CompareTo(min) >= 0 && value.CompareTo(max) <= 0;
         }
 

@@ -1,0 +1,46 @@
+using System.Text.RegularExpressions;
+
+namespace DALSATIX
+{
+
+    /// <summary>
+    /// Static checks only; the private constructor below keeps the class from being instantiated.
+    /// </summary>
+    public sealed class Information
+    {
+        #region "constructor(s)"
+
+        private Information()
+        {
+        }
+
+        #endregion
+
+        #region "public methods"
+
+        public static bool IsDate(object expression)
+        {
+            return Microsoft.VisualBasic.Information.IsDate(expression);
+        }
+
+        /// <summary>
+        /// True for the layouts that DateAndTime.ParseLengthValue reads by length: ":ss", "m:ss",
+        /// "mm:ss", "h:mm:ss" and "hh:mm:ss".
+        /// </summary>
+        public static bool IsLength(string text)
+        {
+            return text != null && Regex.IsMatch(text, "^([0-9]{0,2}|[0-9]{1,2}:[0-9]{2}):[0-9]{2}$");
+        }
+
+        /// <summary>
+        /// The same layouts as IsLength, each with an optional fractional tail such as ".5".
+        /// </summary>
+        public static bool IsLengthH(string text)
+        {
+            return text != null && Regex.IsMatch(text, @"^([0-9]{0,2}|[0-9]{1,2}:[0-9]{2}):[0-9]{2}(\.[0-9]+)?$");
+        }
+
+        #endregion
+    }
+
+}

@@ -16,6 +16,10 @@ namespace DALSATIX
 {
     public static class Extensions
     {
+        static Extensions() {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         public static string UuDecode(string text) {
             if (text == null) return null;
 
@@ -24,8 +28,8 @@ namespace DALSATIX
 
             for (var i = 1; i <= end; i += 4){
                 value += Strings.ChrW((text[i - 1] - 32) * 4 + (text[i] - 32) / 16);
-                value += Strings.ChrW(text[i] % 256 + (text[i + 1] - 32) / 4);
-                value += Strings.ChrW(text[i + 1] % 256 + text[i + 2] - 32);
+                value += Strings.ChrW((text[i] - 32) % 16 * 16 + (text[i + 1] - 32) / 4);
+                value += Strings.ChrW((text[i + 1] - 32) % 4 * 64 + text[i + 2] - 32);
             }
 
             return value;
@@ -42,8 +46,8 @@ namespace DALSATIX
 
             for (var i = 1; i <= end; i += 3){
                 value += Strings.ChrW(text[i - 1] / 4 + 32);
-                value += Strings.ChrW(text[i - 1] % 64 + text[i] / 16 + 32);
-                value += Strings.ChrW(text[i] % 64 + text[i + 1] / 64 + 32);
+                value += Strings.ChrW(text[i - 1] % 4 * 16 + text[i] / 16 + 32);
+                value += Strings.ChrW(text[i] % 16 * 4 + text[i + 1] / 64 + 32);
                 value += Strings.ChrW(text[i + 1] % 64 + 32);
             }
 
@@ -272,8 +276,7 @@ namespace DALSATIX
         }
 
         public static System.DateTime BroadcastWeekStart(this System.DateTime value) {
-            value = value.AddDays(0 - (int) value.DayOfWeek);
-            value = value.AddDays(1);
+            value = value.AddDays(0 - ((int) value.DayOfWeek + 6) % 7);
             return value;
         }
 

@@ -429,8 +429,8 @@ namespace DALSATIX
                         pEnd -= 1;
                     }
 
-                    string str1 = pStart > 0 ? m_ini.Substring(0, pStart - 1) : "";
-                    string str2 = pEnd < (m_ini.Length - 1) ? m_ini.Substring(pEnd) : "";
+                    string str1 = pStart > 0 ? m_ini.Substring(0, pStart) : "";
+                    string str2 = pEnd < (m_ini.Length - 1) ? m_ini.Substring(pEnd + 1) : "";
                     m_ini = string.Format("{0}{1}", str1, str2);
                     if (string.IsNullOrWhiteSpace(str2))
                     {
@@ -478,7 +478,7 @@ namespace DALSATIX
 
                     // find key in section
                     search = string.Format("{0}{1}=", "\n", _key);
-                    int pKey = t.IndexOf(search, pStart);
+                    int pKey = t.IndexOf(search, pStart - 1);
                     if (pKey > -1 && pKey < pEnd)
                     {
                         int eoLine = t.IndexOf("\r\n", (pKey + 1));

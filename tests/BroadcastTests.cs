@@ -25,6 +25,16 @@ namespace DALSATIX.Tests
         }
 
         [Fact]
+        public void SundayEndsItsWeek()
+        {
+            Assert.Equal(new DateTime(2022, 12, 26), Broadcast.BroadcastYearStartDate(2023));
+            Assert.Equal(new DateTime(2025, 12, 29), Broadcast.BroadcastYearStartDate(2026));
+            var sunday = new DateTime(2026, 12, 20);
+            Assert.Equal(new DateTime(2026, 12, 14), sunday.BroadcastWeekStart());
+            Assert.Equal(sunday, Extensions.BroadcastWeekEnd(sunday));
+        }
+
+        [Fact]
         public void OutOfRangeThrows()
         {
             Assert.Throws<ArgumentException>(() => Broadcast.MonthStartDate(1999, 12));

@@ -99,6 +99,20 @@ namespace DALSATIX.Tests
         }
 
         [Fact]
+        public void UuEncodingRoundTrips()
+        {
+            Assert.Equal("0V%T", Extensions.UuEncode("Cat"));
+            Assert.Equal("Hello!", Extensions.UuDecode(Extensions.UuEncode("Hello!")));
+        }
+
+        [Fact]
+        public void AnsiCharactersAboveAscii()
+        {
+            Assert.Equal("A\u00C8", Extensions.ToAsc(new byte[] { 65, 200 }));
+            Assert.Equal(new byte[] { 65, 233 }, Extensions.ToBytes("A\u00E9"));
+        }
+
+        [Fact]
         public void FixedLengthStringPadsAndCuts()
         {
             Assert.Equal("ab   ", new FixedLengthString(5, "ab").Value);

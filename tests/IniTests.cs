@@ -53,5 +53,30 @@ namespace DALSATIX.Tests
             empty.Write("s", "k", "1");
             Assert.Equal("[s]\r\n\r\nk=1", empty.ToString());
         }
+
+        [Fact]
+        public void DeleteRemovesOnlyTheSectionOrKey()
+        {
+            var ini = new Ini("[a]\r\nk=1\r\n[b]\r\nj=2");
+            ini.Delete("b");
+            Assert.Equal("[a]\r\nk=1", ini.ToString());
+            Assert.False(ini.SectionExists("b"));
+
+            ini = new Ini("[a]\r\nk=1\r\n[b]\r\nj=2");
+            ini.Delete("a");
+            Assert.Equal("\r\n[b]\r\nj=2", ini.ToString());
+
+            ini = new Ini("[a]\r\nk=1\r\n[b]\r\nm=3\r\n[c]\r\nz=9");
+            ini.Delete("b");
+            Assert.Equal("[a]\r\nk=1\r\n[c]\r\nz=9", ini.ToString());
+
+            ini = new Ini("[a]\r\nk=1\r\n[b]\r\nj=2\r\nm=3");
+            ini.Delete("b", "j");
+            Assert.Equal("[a]\r\nk=1\r\n[b]\r\nm=3", ini.ToString());
+            Assert.Null(ini.Read("b", "j"));
+            Assert.Equal("3", ini.Read("b", "m"));
+            ini.Delete("a", "k");
+            Assert.Equal("[a]\r\n[b]\r\nm=3", ini.ToString());
+        }
     }
 }

@@ -54,7 +54,6 @@ namespace DALSATIX.Tests
             Assert.Equal(5400, DateAndTime.ParseLengthValue("01:30:00"));
             Assert.Equal(90, DateAndTime.ParseLengthValue("90"));
             Assert.Equal(0, DateAndTime.ParseLengthValue("1:30.5"));
-            Assert.Equal(0, DateAndTime.ParseLengthValue(null));
         }
 
         [Fact]

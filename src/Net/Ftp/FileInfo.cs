@@ -32,7 +32,7 @@ namespace DALSATIX.Net.Ftp
         public FileInfo(string line, string directory)
         {
             Match unix = s_unixLine.Match(line);
-            Match dos = s_dosLine.Match(line);
+            Match dos;
             if (unix.Success)
             {
                 // a time with no year means the current year
@@ -43,7 +43,7 @@ namespace DALSATIX.Net.Ftp
                 m_size = long.Parse(unix.Groups["size"].Value);
                 m_filename = unix.Groups["name"].Value;
             }
-            else if (dos.Success)
+            else if ((dos = s_dosLine.Match(line)).Success)
             {
                 m_fileDateTime = DateTime.ParseExact($"{dos.Groups["date"].Value} {dos.Groups["time"].Value}", new[] { "MM-dd-yy h:mmtt", "MM-dd-yyyy h:mmtt" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
                 m_isDirectory = dos.Groups["dir"].Success;

@@ -8,6 +8,9 @@ namespace DALSATIX
     /// </summary>
     public sealed class Information
     {
+        // ":ss", "m:ss", "mm:ss", "h:mm:ss" and "hh:mm:ss", digits only
+        private const string LengthLayouts = "([0-9]{0,2}|[0-9]{1,2}:[0-9]{2}):[0-9]{2}";
+
         #region "constructor(s)"
 
         private Information()
@@ -29,7 +32,7 @@ namespace DALSATIX
         /// </summary>
         public static bool IsLength(string text)
         {
-            return text != null && Regex.IsMatch(text, "^([0-9]{0,2}|[0-9]{1,2}:[0-9]{2}):[0-9]{2}$");
+            return text != null && Regex.IsMatch(text, $"^{LengthLayouts}$");
         }
 
         /// <summary>
@@ -37,7 +40,7 @@ namespace DALSATIX
         /// </summary>
         public static bool IsLengthH(string text)
         {
-            return text != null && Regex.IsMatch(text, @"^([0-9]{0,2}|[0-9]{1,2}:[0-9]{2}):[0-9]{2}(\.[0-9]+)?$");
+            return text != null && Regex.IsMatch(text, $@"^{LengthLayouts}(\.[0-9]+)?$");
         }
 
         #endregion

@@ -13,6 +13,7 @@ namespace DALSATIX
     public sealed class Broadcast
     {
         private static DataTable s_lookupTable;
+        private static readonly object s_lookupLock = new object();
 
         #region "constructor(s)"
 
@@ -27,10 +28,11 @@ namespace DALSATIX
         /// <summary>
         /// Built once, on first use, and cached in s_lookupTable. It covers broadcast years 2000 to
         /// 2099, one row per month, 1200 rows in all. Dates outside this range make the lookups
-        /// below throw.
+        /// below throw. The lock keeps a second thread from using the table while it is built.
         /// </summary>
         private static DataTable LookupTable()
         {
+            lock (s_lookupLock)
             if (s_lookupTable is null)
             {
                 s_lookupTable = new DataTable();

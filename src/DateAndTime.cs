@@ -584,9 +584,9 @@ namespace DALSATIX
                 // return only those weeks worked
                 var week = 1;
                 var remainderCount = weekCount;
-                var dow_cntUnique = 1;
+                var dow_cntUnique = weekCount > 0 ? 1 : 0;
                 // Counts weeks 1, 1 + (skip + 1), and so on, up to weekCount. With 5 weeks and
-                // skip 1, weeks 1, 3 and 5 are counted, giving 3.
+                // skip 1, weeks 1, 3 and 5 are counted, giving 3; with no weeks, none.
                 while (week < remainderCount)
                 {
                     week = week + (1 + skipWeekCount);

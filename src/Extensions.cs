@@ -202,14 +202,14 @@ namespace DALSATIX
         }
 
         public static string ToCsv(List<string> list){
-            var val = "";
+            string val = null;
 
             foreach (var item in list){
-                if (!string.IsNullOrWhiteSpace(val)){ val += $",{item}"; }
-                else                                { val =  item; }
+                if (val != null){ val += $",{item}"; }
+                else            { val =  item; }
             }
 
-            return val;
+            return val ?? "";
         }
 
         public static string ToCsv(string[] list){
@@ -379,7 +379,7 @@ namespace DALSATIX
         }
 
         public static decimal RoundSql(decimal value, int decimals) {
-            return decimal.Compare(value, 0M) == 0 ? default : new decimal(Conversion.Fix(Convert.ToSingle(value) * (float) Math.Pow(10, decimals) + 0.5 * Math.Sign(value)) / Math.Pow(10, decimals));
+            return decimal.Compare(value, 0M) == 0 ? default : Conversion.Fix(value * (decimal) Math.Pow(10, decimals) + 0.5M * Math.Sign(value)) / (decimal) Math.Pow(10, decimals);
         }
 
         public static string ToSql(string value) {
@@ -435,7 +435,7 @@ namespace DALSATIX
 
                 DES.Key = PDB.CryptDeriveKey("RC2", "MD5", 128, new byte[8]);
 
-                using (MemoryStream ms = new MemoryStream(value.Length * 2 - 1)){
+                using (MemoryStream ms = new MemoryStream(value.Length * 2)){
                     using (CryptoStream encStream = new CryptoStream(ms, DES.CreateEncryptor(), CryptoStreamMode.Write)){
                         var plainTextBytes = Encoding.UTF8.GetBytes(value);
                         

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace DALSATIX
 {
@@ -94,7 +95,7 @@ namespace DALSATIX
                                 if (line.StartsWith("["))
                                 {
                                     section = line.Substring(1, (line.IndexOf("]") - 1)).Trim()?.ToLower();
-                                    m_sections.Add(section, new Dictionary<string, string>());
+                                    m_sections.TryAdd(section, new Dictionary<string, string>());
                                 }
                                 else // keyword = value
                                 {
@@ -107,7 +108,7 @@ namespace DALSATIX
 
                                     if (line.Contains("'"))
                                     {
-                                        eoLine = (line.IndexOf("'") - 1);
+                                        eoLine = Math.Min(eoLine, (line.IndexOf("'") - 1));
                                     }
 
                                     // extract keyword and value pair
@@ -115,30 +116,31 @@ namespace DALSATIX
                                     if (pEqual <= 0)
                                     {
                                         Debugger.Break(); // invalid.
+                                        continue;
                                     }
 
                                     string key = line.Substring(0, pEqual).Trim()?.ToLower();
                                     string value = line.Substring(pEqual + 1, eoLine - pEqual).Trim();
                                     if (value.StartsWith("\""))
                                     {
+                                        int fquote = line.IndexOf("\"", (pEqual + 1));
+                                        eoLine = line.LastIndexOf("\"");
+                                        value = line.Substring(pEqual + 1, eoLine - pEqual).Trim();
                                         if (value.Contains("\" , \""))
                                         {
-                                            value = value.Replace("\",\"", "\",\"");
+                                            value = value.Replace("\" , \"", "\",\"");
                                         }
 
                                         if (value.Contains("\", \""))
                                         {
-                                            value = value.Replace("\",\"", "\",\"");
+                                            value = value.Replace("\", \"", "\",\"");
                                         }
 
                                         if (value.Contains("\" ,\""))
                                         {
-                                            value = value.Replace("\",\"", "\",\"");
+                                            value = value.Replace("\" ,\"", "\",\"");
                                         }
 
-                                        int fquote = line.IndexOf("\"", (pEqual + 1));
-                                        eoLine = line.LastIndexOf("\"");
-                                        value = line.Substring(pEqual + 1, eoLine - pEqual).Trim();
                                         if (!value.Contains("\",\""))
                                         {
                                             value = value.Substring(1, value.Length - 2);
@@ -154,6 +156,11 @@ namespace DALSATIX
                         }
                     }
                 }
+            }
+
+            private string NewLine() // | Returns the line ending of m_ini: "\n" if it has no "\r\n", else "\r\n".
+            {
+                return m_ini.Contains("\n") && !m_ini.Contains("\r\n") ? "\n" : "\r\n";
             }
 
             #endregion
@@ -342,6 +349,7 @@ namespace DALSATIX
                 string _section = section?.ToLower();
                 string _key = key?.ToLower();
                 string t = m_ini.ToLower();
+                string nl = NewLine();
                 int pStart;
                 string search = string.Format("[{0}]", _section);
                 // look for section exists
@@ -351,7 +359,7 @@ namespace DALSATIX
                 }
                 else
                 {
-                    search = string.Format("{0}[{1}]", "\r\n", _section);
+                    search = string.Format("{0}[{1}]", nl, _section);
                     pStart = t.IndexOf(search);
                     if (pStart > -1) { pStart += search.Length; }
                 }
@@ -359,14 +367,14 @@ namespace DALSATIX
                 // add new section
                 if (pStart == -1) // Not found.
                 {
-                    m_ini += string.Format("{0}[{1}]{2}{2}{3}={4}", (!string.IsNullOrWhiteSpace(t) ? string.Format("{0}{0}", "\r\n") : ""), section, "\r\n", key, value);
+                    m_ini += string.Format("{0}[{1}]{2}{2}{3}={4}", (!string.IsNullOrWhiteSpace(t) ? string.Format("{0}{0}", nl) : ""), section, nl, key, value);
                     m_sections.Add(_section, new Dictionary<string, string>());
                     m_sections[_section].Add(_key, value);
                     return;
                 }
 
                 // section exists
-                search = string.Format("{0}[", "\r\n");
+                search = string.Format("{0}[", nl);
                 int pEnd = t.IndexOf(search, pStart); // find next section
                 if (pEnd == -1) // No more sections.
                 {
@@ -377,13 +385,13 @@ namespace DALSATIX
                     pEnd -= 1;
                 }
 
-                // change key value
-                search = string.Format("{0}{1}=", "\r\n", _key);
-                int pKey = t.IndexOf(search, pStart);
+                // change key value, with or without spaces around '='
+                Match mKey = new Regex(string.Format(@"{0}[ \t]*{1}[ \t]*=", nl, Regex.Escape(_key))).Match(t, pStart);
+                int pKey = mKey.Success ? mKey.Index : -1;
                 if (pKey > -1 && pKey < pEnd) // key exists in section
                 {
                     int pEqual = t.IndexOf("=", pKey);
-                    int eoLine = t.IndexOf("\r\n", pEqual);
+                    int eoLine = t.IndexOf(nl, pEqual);
                     if (eoLine == -1) { eoLine = t.Length - 1; }
                     string str1 = m_ini.Substring(0, pEqual + 1);
                     string str2 = eoLine < (m_ini.Length - 1) ? m_ini.Substring(eoLine) : "";
@@ -395,7 +403,7 @@ namespace DALSATIX
                 // insert key + value in ini section
                 string input = m_ini.Substring(0, pEnd + 1);
                 string input2 = pEnd < (m_ini.Length - 1) ? m_ini.Substring(pEnd + 1) : "";
-                m_ini = string.Format("{0}{1}{2}={3}{4}{5}", input, input?.EndsWith("\r\n") ?? false ? "" : "\r\n", key, value, "\r\n", input2);
+                m_ini = string.Format("{0}{1}{2}={3}{4}{5}", input, input?.EndsWith(nl) ?? false ? "" : nl, key, value, nl, input2);
                 m_sections[_section].Add(_key, value);
             }
 
@@ -403,22 +411,23 @@ namespace DALSATIX
             {
                 string _section = section?.ToLower();
                 string t = m_ini.ToLower();
+                string nl = NewLine();
                 int pStart;
-                string search = string.Format("[{0}]{1}", _section, "\r\n");
+                string search = string.Format("[{0}]{1}", _section, nl);
                 if (t.StartsWith(search))
                 {
                     pStart = 0;
                 }
                 else
                 {
-                    search = string.Format("{0}[{1}]{2}", "\r\n", _section, "\r\n");
+                    search = string.Format("{0}[{1}]{2}", nl, _section, nl);
                     pStart = t.IndexOf(search);
                 }
 
                 // delete section
                 if (pStart > -1)
                 {
-                    search = string.Format("{0}[", "\r\n");
+                    search = string.Format("{0}[", nl);
                     int pEnd = t.IndexOf(search, pStart + 1);
                     if (pEnd == -1)
                     {
@@ -434,9 +443,9 @@ namespace DALSATIX
                     m_ini = string.Format("{0}{1}", str1, str2);
                     if (string.IsNullOrWhiteSpace(str2))
                     {
-                        while (m_ini.EndsWith("\r\n"))
+                        while (m_ini.EndsWith(nl))
                         {
-                            m_ini = m_ini.Substring(0, (m_ini.Length - 2));
+                            m_ini = m_ini.Substring(0, (m_ini.Length - nl.Length));
                         }
                     }
                     m_sections.Remove(_section);
@@ -448,8 +457,9 @@ namespace DALSATIX
                 string _section = section?.ToLower();
                 string _key = key?.ToLower();
                 string t = m_ini.ToLower();
+                string nl = NewLine();
                 int pStart;
-                string search = string.Format("[{0}]{1}", _section, "\r\n");
+                string search = string.Format("[{0}]{1}", _section, nl);
                 // find section
                 if (t.StartsWith(search))
                 {
@@ -457,7 +467,7 @@ namespace DALSATIX
                 }
                 else
                 {
-                    search = string.Format("{0}[{1}]{2}", "\r\n", _section, "\r\n");
+                    search = string.Format("{0}[{1}]{2}", nl, _section, nl);
                     pStart = t.IndexOf(search);
                     if (pStart > -1) { pStart += search.Length; }
                 }
@@ -465,7 +475,7 @@ namespace DALSATIX
                 if (pStart > -1)
                 {
                     // find end of section
-                    search = string.Format("{0}[", "\r\n");
+                    search = string.Format("{0}[", nl);
                     int pEnd = t.IndexOf(search, pStart);
                     if (pEnd == -1)
                     {
@@ -481,10 +491,10 @@ namespace DALSATIX
                     int pKey = t.IndexOf(search, pStart - 1);
                     if (pKey > -1 && pKey < pEnd)
                     {
-                        int eoLine = t.IndexOf("\r\n", (pKey + 1));
+                        int eoLine = t.IndexOf(nl, (pKey + 1));
                         if (eoLine == -1) { eoLine = m_ini.Length - 1; }
                         string str1 = m_ini.Substring(0, pKey);
-                        string str2 = eoLine < (m_ini.Length - 1) ? m_ini.Substring(eoLine + 1) : "";
+                        string str2 = eoLine < (m_ini.Length - 1) ? m_ini.Substring(eoLine + nl.Length - 1) : "";
                         m_ini = string.Format("{0}{1}", str1, str2);
                         m_sections[_section].Remove(_key);
                     }

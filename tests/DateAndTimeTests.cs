@@ -69,6 +69,8 @@ namespace DALSATIX.Tests
             Assert.Equal(2, DateAndTime.DayOfWeekCount(0, DayOfWeek.Monday, monday, new DateTime(2026, 11, 11)));
             Assert.Equal(1, DateAndTime.DayOfWeekCount(0, DayOfWeek.Monday, monday, monday));
             Assert.Equal(0, DateAndTime.DayOfWeekCount(-1, DayOfWeek.Monday, monday, monday));
+            // no Friday between a Monday and the Tuesday after it
+            Assert.Equal(0, DateAndTime.DayOfWeekCount(1, DayOfWeek.Friday, monday, monday.AddDays(1)));
 
             Assert.Equal(3, DateAndTime.DayOfMonthCount(15, new DateTime(2026, 1, 10), new DateTime(2026, 3, 20)));
             Assert.Equal(2, DateAndTime.DayOfMonthCount(1, new DateTime(2026, 1, 1), new DateTime(2026, 2, 28)));

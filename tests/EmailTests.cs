@@ -72,6 +72,11 @@ namespace DALSATIX.Tests
             Assert.Contains("Sender: \"Desk\" <desk@example.com>", message);
             Assert.Contains("Cc: \"dee@example.com\" <dee@example.com>", message);
             Assert.Contains("Content-Type: application/pdf; name=r.pdf", message);
+
+            // two sends at once each get their own result: port 1 refuses the connection
+            Task<bool> good = Email.SendAsync(Host, Port, "user", "pw", "Desk", "desk@example.com", null, null, null, "bob@example.com", null, null, null, null, "async two", "body", false, false, null, null);
+            Task<bool> bad = Email.SendAsync(Host, 1, "user", "pw", "Desk", "desk@example.com", null, null, null, "bob@example.com", null, null, null, null, "async refused", "body", false, false, null, null);
+            Assert.Equal(new[] { true, false }, await Task.WhenAll(good, bad));
         }
 
         [Fact]

@@ -35,6 +35,7 @@ namespace DALSATIX.Tests
             Assert.Equal("1899-12-31T01:02:03.000", Extensions.ToExcelDateTime(new DateTime(1899, 12, 30, 1, 2, 3)));
             Assert.Equal(1.24m, Extensions.RoundSql(1.235m, 2));
             Assert.Equal(-1.24m, Extensions.RoundSql(-1.235m, 2));
+            Assert.Equal(1234567.89m, Extensions.RoundSql(1234567.891m, 2));
             Assert.Equal("it''s", Extensions.DoubleApostrophe("it's"));
         }
 

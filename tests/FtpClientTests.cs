@@ -46,6 +46,12 @@ namespace DALSATIX.Tests
             Assert.Equal("hello ftp\n", File.ReadAllText(local));
             Assert.Equal(10, last.Total);
             Assert.Equal(last.Total, last.Completed);
+            File.WriteAllText(local, "a longer local file\n");
+            Assert.True(ftp.Download(file, local, true));
+            Assert.Equal("hello ftp\n", File.ReadAllText(local));
+
+            // no such folder on the server
+            Assert.False(ftp.Upload(LocalFile("up.txt", "hello ftp\n"), "/pub/missing/a.txt"));
 
             Assert.True(ftp.Rename("a.txt", "b.txt"));
             Assert.False(ftp.FileExists("a.txt"));
@@ -76,6 +82,9 @@ namespace DALSATIX.Tests
             Assert.True(await ftp.DownloadAsync(file, local));
             Assert.Equal("async\n", File.ReadAllText(local));
             Assert.Equal(6, total);
+            File.WriteAllText(local, "a longer local file\n");
+            Assert.True(await ftp.DownloadAsync(file, local, true));
+            Assert.Equal("async\n", File.ReadAllText(local));
 
             Assert.True(await ftp.RenameAsync("/pub/c.txt", "/pub/d.txt"));
             Assert.True(await ftp.FileExistsAsync("/pub/d.txt"));

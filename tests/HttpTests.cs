@@ -22,6 +22,9 @@ namespace DALSATIX.Tests
             Assert.Equal(File.ReadAllBytes(Path.Combine(s_data, "pixel.gif")), Http.GetImageFromUrl(Url + "pixel.gif"));
             Assert.Equal("News", Http.GetXDocumentFromUrl(Url + "shows.xml").Root.Element("show").Attribute("name").Value);
             Assert.Null(Http.GetXDocumentFromUrl(Url + "page.txt"));
+
+            // a reply with no Content-Length is read to its end
+            Assert.Equal(File.ReadAllBytes(Path.Combine(s_data, "pixel.gif")), Http.GetImageFromUrl(Url + "cgi-bin/pixel"));
         }
 
         [Fact]
@@ -34,6 +37,12 @@ namespace DALSATIX.Tests
 
             await Http.CreateFileFromUrlAsync(Url + "shows.xml", Path.Combine(folder, "async", "shows.xml"));
             Assert.Equal(File.ReadAllText(Path.Combine(s_data, "shows.xml")), File.ReadAllText(Path.Combine(folder, "async", "shows.xml")));
+
+            // replies with no Content-Length
+            Http.CreateFileFromURL(Url + "cgi-bin/pixel", Path.Combine(folder, "sync", "streamed.gif"));
+            await Http.CreateFileFromUrlAsync(Url + "cgi-bin/pixel", Path.Combine(folder, "async", "streamed.gif"));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(s_data, "pixel.gif")), File.ReadAllBytes(Path.Combine(folder, "sync", "streamed.gif")));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(s_data, "pixel.gif")), File.ReadAllBytes(Path.Combine(folder, "async", "streamed.gif")));
         }
     }
 }

@@ -30,6 +30,11 @@ namespace DALSATIX.Tests
             Assert.True(ini.Read("main", "flag", (bool?)false));
             Assert.Null(ini.Read("main", "name", (bool?)null));
             Assert.Null(ini.Read("main", "missing", (Guid?)null));
+
+            // a line with no '=' is skipped; a quoted list keeps its items, spaces or not
+            ini = new Ini("[a]\r\nno equals\r\nlist = \"x\" , \"y\"\r\nk=1");
+            Assert.Equal("1", ini.Read("a", "k"));
+            Assert.Equal("\"x\",\"y\"", ini.Read("a", "list"));
         }
 
         [Fact]
@@ -52,6 +57,18 @@ namespace DALSATIX.Tests
             var empty = new Ini();
             empty.Write("s", "k", "1");
             Assert.Equal("[s]\r\n\r\nk=1", empty.ToString());
+
+            // a key written with spaces around '=' is replaced, not added again
+            ini = new Ini(Text);
+            ini.Write("MAIN", "NAME", "Al");
+            Assert.Equal("Al", ini.Read("main", "name"));
+            Assert.Contains("\r\nName =Al\r\nCount=5", ini.ToString());
+
+            // a file with LF line endings keeps them
+            ini = new Ini("[a]\nk=1\n[b]\nj=2");
+            ini.Write("a", "k", "3");
+            ini.Write("a", "m", "4");
+            Assert.Equal("[a]\nk=3\nm=4\n\n[b]\nj=2", ini.ToString());
         }
 
         [Fact]
@@ -77,6 +94,11 @@ namespace DALSATIX.Tests
             Assert.Equal("3", ini.Read("b", "m"));
             ini.Delete("a", "k");
             Assert.Equal("[a]\r\n[b]\r\nm=3", ini.ToString());
+
+            ini = new Ini("[a]\nk=1\nn=2\n[b]\nj=2");
+            ini.Delete("a", "k");
+            ini.Delete("b");
+            Assert.Equal("[a]\nn=2", ini.ToString());
         }
     }
 }

@@ -31,8 +31,9 @@ pids+=($!)
 /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox "$run/mail" &
 pids+=($!)
 
-# HTTP: serves tests/data
-/usr/bin/python3 -m http.server --bind 127.0.0.1 8089 -d "$here/data" >/dev/null 2>&1 &
+# HTTP: serves a copy of tests/data that the CGI scripts' user "nobody" can reach
+cp -r "$here/data" "$run/www"
+/usr/bin/python3 -m http.server --cgi --bind 127.0.0.1 8089 -d "$run/www" >/dev/null 2>&1 &
 pids+=($!)
 
 for port in 2121 995 2525 8089; do

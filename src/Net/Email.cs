@@ -17,9 +17,6 @@ namespace DALSATIX.Net
         private static bool m_canceled = false;
         private static string m_error = null;
 
-        private static bool m_success = false;
-        private static bool m_completed = false;
-
         private Email()
         {
         }
@@ -545,29 +542,24 @@ namespace DALSATIX.Net
 
                     // create a unique user token to be passed in as the second parameter
                     // to the SendAsync method. the call to SendCompleted will include the
-                    // user token so it can be used to indentify the call
-                    var userState = new object();
+                    // user token so it can be used to indentify the call and hold its result
+                    var userState = new TaskCompletionSource<bool>();
 
                     try
                     {
                         #region Envio asincronico
 
                         // sending message
-                        m_canceled = false;
-                        m_error = null;
-                        m_completed = false;
-                        m_success = false;
-
                         client.SendAsync(message, userState);
-                        // This polls every 100 ms until the completion callback sets m_completed.
-                        // The result is read only after that, so it belongs to the finished send.
+                        // This polls every 100 ms until the completion callback completes this
+                        // call's own token, so a send running at the same time cannot change it.
                         do
                         {
                             await Task.Delay(100);
                         }
-                        while (!m_completed);
+                        while (!userState.Task.IsCompleted);
 
-                        var isSuccess = m_success;
+                        var isSuccess = userState.Task.Result;
 
                         #endregion
 
@@ -588,9 +580,9 @@ namespace DALSATIX.Net
         private static void SendCompletedCallback(object sender, AsyncCompletedEventArgs e)
         {
             // get the unique identifier for this asynchronous operation
-            object userState = e.UserState;
-            // This runs when the send finishes. m_completed is set last, after m_success and
-            // m_error, because the polling loop in SendAsync stops as soon as it sees m_completed.
+            var userState = (TaskCompletionSource<bool>)e.UserState;
+            // This runs when the send finishes. The token is completed last, after m_error,
+            // because the polling loop in SendAsync stops as soon as it sees the token completed.
             m_canceled = e.Cancelled;
 
             // Any error, including a failed delivery, gives false. The error text is kept in
@@ -598,14 +590,9 @@ namespace DALSATIX.Net
             if (e.Error != null)
             {
                 m_error = e.Error.ToString();
-                m_success = false;
-            }
-            else
-            {
-                m_success = true;
             }
 
-            m_completed = true;
+            userState.SetResult(e.Error == null);
         }
 
         /// <summary>
@@ -867,7 +854,7 @@ namespace DALSATIX.Net
 
                     var ssl = isSsl;
 
-                    var client = new SmtpClient(emailServer, emailPort);
+                    using var client = new SmtpClient(emailServer, emailPort);
                     if (ssl)
                     {
                         client.EnableSsl = true;
@@ -896,7 +883,7 @@ namespace DALSATIX.Net
 
                 var ssl = isSsl;
 
-                var client = new SmtpClient(emailServer, emailPort);
+                using var client = new SmtpClient(emailServer, emailPort);
                 if (ssl)
                 {
                     client.EnableSsl = true;

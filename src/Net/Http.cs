@@ -42,12 +42,9 @@ namespace DALSATIX.Net
                 {
                     using (BinaryReader binaryReader = new BinaryReader(responseStream))
                     {
-                        // ContentLength is -1 when the server sends no length, and the checked
-                        // cast throws OverflowException for bodies above int.MaxValue bytes.
                         long contentLength = httpWebResponse.ContentLength;
-                        // ReadBytes stops early at end of stream, so a short body yields a short
-                        // file instead of an error; WriteAllBytes overwrites any existing file.
-                        File.WriteAllBytes(path, binaryReader.ReadBytes(checked((int)contentLength)));
+                        // WriteAllBytes overwrites any existing file.
+                        File.WriteAllBytes(path, ReadBody(binaryReader, contentLength));
                     }
                 }
             }
@@ -69,13 +66,13 @@ namespace DALSATIX.Net
                     using (BinaryReader binaryReader = new BinaryReader(responseStream))
                     {
                         long contentLength = httpWebResponse.ContentLength;
+                        // The body is read before the file is made, so a failed read leaves no file.
+                        byte[] body = ReadBody(binaryReader, contentLength);
                         // FileMode.CreateNew throws IOException if the file already exists, unlike
                         // the synchronous version, which overwrites.
                         using (FileStream fileStream = File.Open(path, FileMode.CreateNew))
                         {
-                            // The slice length is the declared ContentLength, so a body shorter
-                            // than declared makes AsMemory throw ArgumentOutOfRangeException.
-                            await fileStream.WriteAsync(binaryReader.ReadBytes(checked((int)contentLength)).AsMemory(0, checked((int)contentLength)));
+                            await fileStream.WriteAsync(body.AsMemory(0, body.Length));
                         }
                     }
                 }
@@ -96,9 +93,29 @@ namespace DALSATIX.Net
                     using (BinaryReader binaryReader = new BinaryReader(responseStream))
                     {
                         long contentLength = httpWebResponse.ContentLength;
-                        return binaryReader.ReadBytes(checked((int)contentLength));
+                        return ReadBody(binaryReader, contentLength);
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// Reads the declared ContentLength bytes, or the whole body when the server sends no
+        /// length (-1, as in a chunked reply). ReadBytes stops early at end of stream, so a short
+        /// body yields fewer bytes instead of an error; the checked cast throws OverflowException
+        /// for bodies above int.MaxValue bytes.
+        /// </summary>
+        private static byte[] ReadBody(BinaryReader binaryReader, long contentLength)
+        {
+            if (contentLength >= 0)
+            {
+                return binaryReader.ReadBytes(checked((int)contentLength));
+            }
+
+            using (MemoryStream body = new MemoryStream())
+            {
+                binaryReader.BaseStream.CopyTo(body);
+                return body.ToArray();
             }
         }
 

@@ -221,7 +221,8 @@ namespace DALSATIX.Net.Ftp
                 }
                 catch
                 {
-
+                    // the connection, login or write failed, so the upload did not happen
+                    return false;
                 }
                 finally
                 {
@@ -355,8 +356,8 @@ namespace DALSATIX.Net.Ftp
                 {
                     using (Stream respStm = resp.GetResponseStream())
                     {
-                        // prepare local file
-                        using (FileStream destFile = targetFI.OpenWrite())
+                        // prepare local file, emptied if it exists
+                        using (FileStream destFile = targetFI.Create())
                         {
                             try
                             {
@@ -465,8 +466,8 @@ namespace DALSATIX.Net.Ftp
                 {
                     using (Stream respStm = resp.GetResponseStream())
                     {
-                        // prepare local file
-                        using (FileStream destFile = targetFI.OpenWrite())
+                        // prepare local file, emptied if it exists
+                        using (FileStream destFile = targetFI.Create())
                         {
                             try
                             {

@@ -72,7 +72,7 @@ namespace DALSATIX.Net
                         // the synchronous version, which overwrites.
                         using (FileStream fileStream = File.Open(path, FileMode.CreateNew))
                         {
-                            await fileStream.WriteAsync(body.AsMemory(0, body.Length));
+                            await fileStream.WriteAsync(body.AsMemory());
                         }
                     }
                 }

@@ -107,7 +107,7 @@ namespace DALSATIX
 
         public static DateTime MonthStartDate(DateTime value)
         {
-            DateTime docRet;
+            DateTime startDate;
             // Month ranges never overlap, so at most one row matches and the first match is the
             // answer.
             var result = from c in LookupTable().AsEnumerable()
@@ -115,14 +115,14 @@ namespace DALSATIX
                          select c;
             if (result.Any())
             {
-                docRet = result.ElementAtOrDefault(0).Field<DateTime>("start_date");
+                startDate = result.ElementAtOrDefault(0).Field<DateTime>("start_date");
             }
             else
             {
                 throw new ArgumentException(string.Format("Date specified ({0}) is out of range.", value.ToShortDateString()));
             }
 
-            return docRet;
+            return startDate;
         }
 
         /// <summary>
@@ -131,61 +131,61 @@ namespace DALSATIX
         /// </summary>
         public static DateTime MonthStartDate(int year, int month)
         {
-            DateTime docRet;
+            DateTime startDate;
             var result = from c in LookupTable().AsEnumerable()
                          where (c.Field<int>("month") == month) & (c.Field<int>("year") == year)
                          select c;
             if (result.Any())
             {
-                docRet = result.ElementAtOrDefault(0).Field<DateTime>("start_date");
+                startDate = result.ElementAtOrDefault(0).Field<DateTime>("start_date");
             }
             else
             {
                 throw new ArgumentException(string.Format("Year ({0}) and/or month ({1}) are out of range.", year, month));
             }
 
-            return docRet;
+            return startDate;
         }
 
         public static DateTime MonthEndDate(DateTime value)
         {
-            DateTime docRet;
+            DateTime endDate;
             var result = from c in LookupTable().AsEnumerable()
                          where value.Between(c.Field<DateTime>("start_date"), c.Field<DateTime>("end_date"))
                          select c;
             if (result.Any())
             {
-                docRet = result.ElementAtOrDefault(0).Field<DateTime>("end_date");
+                endDate = result.ElementAtOrDefault(0).Field<DateTime>("end_date");
             }
             else
             {
                 throw new ArgumentException(string.Format("Date specified ({0}) is out of range.", value.ToShortDateString()));
             }
 
-            return docRet;
+            return endDate;
         }
 
         public static DateTime MonthEndDate(int year, int month)
         {
-            DateTime docRet;
+            DateTime endDate;
             var result = from c in LookupTable().AsEnumerable()
                          where (c.Field<int>("month") == month) & (c.Field<int>("year") == year)
                          select c;
             if (result.Any())
             {
-                docRet = result.ElementAtOrDefault(0).Field<DateTime>("end_date");
+                endDate = result.ElementAtOrDefault(0).Field<DateTime>("end_date");
             }
             else
             {
                 throw new ArgumentException(string.Format("Year ({0}) and/or month ({1}) are out of range.", year, month));
             }
 
-            return docRet;
+            return endDate;
         }
 
         public static string MonthName(DateTime value)
         {
-            string docRet;
+            string name;
             var result = from c in LookupTable().AsEnumerable()
                          where value.Between(c.Field<DateTime>("start_date"), c.Field<DateTime>("end_date"))
                          select c;
@@ -193,14 +193,14 @@ namespace DALSATIX
             {
                 // The name is that of the broadcast month, which can differ from the calendar
                 // month in the last days of a calendar month.
-                docRet = Microsoft.VisualBasic.DateAndTime.MonthName(result.ElementAtOrDefault(0).Field<int>("month"));
+                name = Microsoft.VisualBasic.DateAndTime.MonthName(result.ElementAtOrDefault(0).Field<int>("month"));
             }
             else
             {
                 throw new ArgumentException(string.Format("Date specified ({0}) is out of range.", value.ToShortDateString()));
             }
 
-            return docRet;
+            return name;
         }
 
         /// <summary>
@@ -209,20 +209,20 @@ namespace DALSATIX
         /// </summary>
         public static int Year(DateTime value)
         {
-            int docRet;
+            int year;
             var result = from c in LookupTable().AsEnumerable()
                          where value.Between(c.Field<DateTime>("start_date"), c.Field<DateTime>("end_date"))
                          select c;
             if (result.Any())
             {
-                docRet = result.ElementAtOrDefault(0).Field<int>("year");
+                year = result.ElementAtOrDefault(0).Field<int>("year");
             }
             else
             {
                 throw new ArgumentException(string.Format("Date specified ({0}) is out of range.", value.ToShortDateString()));
             }
 
-            return docRet;
+            return year;
         }
 
         #endregion

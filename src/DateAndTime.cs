@@ -222,7 +222,7 @@ namespace DALSATIX
         /// </summary>
         public static float ParseLengthSingle(string text)
         {
-            float parseLengthFloatRet = default;
+            float parseLengthSingleRet = default;
             if (Information.IsLengthH(text))
             {
                 float fracSecs = 0.0f;
@@ -238,33 +238,33 @@ namespace DALSATIX
                 {
                     var sh = 0;
                     var sm = Conversions.ToInteger(text.Substring(1, 2));
-                    parseLengthFloatRet = ((sh * 60) + sm) + fracSecs;
+                    parseLengthSingleRet = ((sh * 60) + sm) + fracSecs;
                 }
                 else if (text.Length == 4)
                 {
                     var sh = Conversions.ToInteger(text.Substring(0, 1));
                     var sm = Conversions.ToInteger(text.Substring(2, 2));
-                    parseLengthFloatRet = ((sh * 60) + sm) + fracSecs;
+                    parseLengthSingleRet = ((sh * 60) + sm) + fracSecs;
                 }
                 else if (text.Length == 5)
                 {
                     var sh = Conversions.ToInteger(text.Substring(0, 2));
                     var sm = Conversions.ToInteger(text.Substring(3, 2));
-                    parseLengthFloatRet = ((sh * 60) + sm) + fracSecs;
+                    parseLengthSingleRet = ((sh * 60) + sm) + fracSecs;
                 }
                 else if (text.Length == 7)
                 {
                     var sh = Conversions.ToInteger(text.Substring(0, 1));
                     var sm = Conversions.ToInteger(text.Substring(2, 2));
                     var ss = Conversions.ToInteger(text.Substring(5, 2));
-                    parseLengthFloatRet = ((sh * 3600) + (sm * 60) + ss) + fracSecs;
+                    parseLengthSingleRet = ((sh * 3600) + (sm * 60) + ss) + fracSecs;
                 }
                 else if (text.Length == 8)
                 {
                     var sh = Conversions.ToInteger(text.Substring(0, 2));
                     var sm = Conversions.ToInteger(text.Substring(3, 2));
                     var ss = Conversions.ToInteger(text.Substring(6, 2));
-                    parseLengthFloatRet = ((sh * 3600) + (sm * 60) + ss) + fracSecs;
+                    parseLengthSingleRet = ((sh * 3600) + (sm * 60) + ss) + fracSecs;
                 }
                 else
                 {
@@ -273,13 +273,13 @@ namespace DALSATIX
             }
             else if (Versioned.IsNumeric(text))
             {
-                parseLengthFloatRet = Conversions.ToSingle(text);
+                parseLengthSingleRet = Conversions.ToSingle(text);
             }
             else
             {
-                parseLengthFloatRet = 0;
+                parseLengthSingleRet = 0;
             }
-            return parseLengthFloatRet;
+            return parseLengthSingleRet;
         }
 
         /// <summary>
@@ -545,7 +545,7 @@ namespace DALSATIX
         // day of week count
         public static int DayOfWeekCount(int skipWeekCount, DayOfWeek dw, DateTime startDate, DateTime endDate)
         {
-            int docRet;
+            int dayCount;
 
             // increment date until it is same as dayOfWeek
             while (startDate.DayOfWeek != dw)
@@ -577,14 +577,14 @@ namespace DALSATIX
             if (skipWeekCount == 0)
             {
                 // return none skipped/missing weeks 
-                docRet = weekCount;
+                dayCount = weekCount;
             }
             else if (skipWeekCount > 0)
             {
                 // return only those weeks worked
                 var week = 1;
                 var remainderCount = weekCount;
-                var dow_cntUnique = weekCount > 0 ? 1 : 0;
+                var weeksWorked = weekCount > 0 ? 1 : 0;
                 // Counts weeks 1, 1 + (skip + 1), and so on, up to weekCount. With 5 weeks and
                 // skip 1, weeks 1, 3 and 5 are counted, giving 3; with no weeks, none.
                 while (week < remainderCount)
@@ -592,19 +592,19 @@ namespace DALSATIX
                     week = week + (1 + skipWeekCount);
                     if (week <= remainderCount)
                     {
-                        dow_cntUnique = dow_cntUnique + 1;
+                        weeksWorked = weeksWorked + 1;
                     }
                 }
 
-                docRet = dow_cntUnique;
+                dayCount = weeksWorked;
             }
             else
             {
                 // A negative skipWeekCount gives 0.
-                docRet = default;
+                dayCount = default;
             }
 
-            return docRet;
+            return dayCount;
         }
 
         // day of month count

@@ -123,11 +123,11 @@ namespace DALSATIX.Net
         {
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            HttpWebRequest obj = (HttpWebRequest)WebRequest.Create(url);
+            HttpWebRequest httpWr = (HttpWebRequest)WebRequest.Create(url);
             // A browser-style user agent is sent; the text and XML helpers all set the same
             // string.
-            obj.UserAgent = "Mozilla/5.0 (compatible; MSIE 10.0; Windows NT 6.2; Trident/6.0)";
-            using (HttpWebResponse httpWebResponse = (HttpWebResponse)obj.GetResponse())
+            httpWr.UserAgent = "Mozilla/5.0 (compatible; MSIE 10.0; Windows NT 6.2; Trident/6.0)";
+            using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWr.GetResponse())
             {
                 using (Stream responseStream = httpWebResponse.GetResponseStream())
                 {
@@ -151,10 +151,10 @@ namespace DALSATIX.Net
 
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            HttpWebRequest obj = (HttpWebRequest)WebRequest.Create(url);
-            obj.Headers.Add("Accept: text/xml");
-            obj.UserAgent = "Mozilla/5.0 (compatible; MSIE 10.0; Windows NT 6.2; Trident/6.0)";
-            using (HttpWebResponse httpWebResponse = (HttpWebResponse)obj.GetResponse())
+            HttpWebRequest httpWr = (HttpWebRequest)WebRequest.Create(url);
+            httpWr.Headers.Add("Accept: text/xml");
+            httpWr.UserAgent = "Mozilla/5.0 (compatible; MSIE 10.0; Windows NT 6.2; Trident/6.0)";
+            using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWr.GetResponse())
             {
                 using (Stream responseStream = httpWebResponse.GetResponseStream())
                 {
@@ -190,7 +190,7 @@ namespace DALSATIX.Net
         {
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            int num = 0;
+            int retries = 0;
             HttpWebRequest httpWr;
 
             checked
@@ -232,9 +232,9 @@ namespace DALSATIX.Net
 
                         // Retries only timeouts, DNS failures and HTTP 503; every other error, and
                         // any error after the retry limit, is rethrown.
-                        if (ex is WebException && num < 13 && (ex.ToString().Contains("The operation has timed out.") || ex.ToString().Contains("The remote name could not be resolved:") || ex.ToString().Contains("The remote server returned an error: (503) Server Unavailable.")))
+                        if (ex is WebException && retries < 13 && (ex.ToString().Contains("The operation has timed out.") || ex.ToString().Contains("The remote name could not be resolved:") || ex.ToString().Contains("The remote server returned an error: (503) Server Unavailable.")))
                         {
-                            num++;
+                            retries++;
                             ProjectData.ClearProjectError();
                         }
                         else

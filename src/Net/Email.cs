@@ -852,10 +852,8 @@ namespace DALSATIX.Net
 
                     message.IsBodyHtml = isBodyHtml;
 
-                    var ssl = isSsl;
-
                     using var client = new SmtpClient(emailServer, emailPort);
-                    if (ssl)
+                    if (isSsl)
                     {
                         client.EnableSsl = true;
                     }
@@ -881,10 +879,8 @@ namespace DALSATIX.Net
                 message.Subject = string.Format("{0} SMTP Test Message", applicationName);
                 message.Body = string.Format("This is an e-mail message sent automatically by the {0} software while testing the settings for your account.", applicationName);
 
-                var ssl = isSsl;
-
                 using var client = new SmtpClient(emailServer, emailPort);
-                if (ssl)
+                if (isSsl)
                 {
                     client.EnableSsl = true;
                 }

@@ -347,8 +347,6 @@ namespace DALSATIX.Net.Ftp
             // Set values for transfer
             ftp.UseBinary = true;
 
-            string sMsg = "";
-
             try
             {
                 // open request
@@ -419,8 +417,7 @@ namespace DALSATIX.Net.Ftp
             catch (WebException e)
             {
                 // capture exceptions (including FTP Not Found)
-                sMsg = e.Message;
-                Console.WriteLine(sMsg);
+                Console.WriteLine(e.Message);
                 return false;
             }
 
@@ -554,7 +551,7 @@ namespace DALSATIX.Net.Ftp
             // capture exceptions
             try
             {
-                string str = GetStringResponse(ftp);
+                GetStringResponse(ftp);
             }
             catch
             {
@@ -585,7 +582,7 @@ namespace DALSATIX.Net.Ftp
             // capture exceptions
             try
             {
-                string str = await GetStringResponseAsync(ftp);
+                await GetStringResponseAsync(ftp);
             }
             catch
             {
@@ -768,7 +765,7 @@ namespace DALSATIX.Net.Ftp
             // capture exceptions
             try
             {
-                string str = GetStringResponse(ftp);
+                GetStringResponse(ftp);
             }
             catch
             {
@@ -823,7 +820,7 @@ namespace DALSATIX.Net.Ftp
             // capture exceptions
             try
             {
-                string str = await GetStringResponseAsync(ftp);
+                await GetStringResponseAsync(ftp);
             }
             catch
             {
@@ -854,7 +851,7 @@ namespace DALSATIX.Net.Ftp
             // capture exceptions
             try
             {
-                string str = GetStringResponse(ftp);
+                GetStringResponse(ftp);
             }
             catch
             {
@@ -885,7 +882,7 @@ namespace DALSATIX.Net.Ftp
             // capture exceptions
             try
             {
-                string str = await GetStringResponseAsync(ftp);
+                await GetStringResponseAsync(ftp);
             }
             catch
             {
@@ -916,7 +913,7 @@ namespace DALSATIX.Net.Ftp
             // capture exceptions
             try
             {
-                string str = GetStringResponse(ftp);
+                GetStringResponse(ftp);
             }
             catch
             {
@@ -947,7 +944,7 @@ namespace DALSATIX.Net.Ftp
             // capture exceptions
             try
             {
-                string str = await GetStringResponseAsync(ftp);
+                await GetStringResponseAsync(ftp);
             }
             catch
             {
@@ -1059,7 +1056,6 @@ namespace DALSATIX.Net.Ftp
             string result = "";
             using (FtpWebResponse response = (FtpWebResponse)ftp.GetResponse())
             {
-                long size = response.ContentLength;
                 using (Stream datastream = response.GetResponseStream())
                 {
                     using (StreamReader sr = new StreamReader(datastream))
@@ -1088,7 +1084,6 @@ namespace DALSATIX.Net.Ftp
             string result = "";
             using (FtpWebResponse response = (FtpWebResponse)await ftp.GetResponseAsync())
             {
-                long size = response.ContentLength;
                 using (Stream datastream = response.GetResponseStream())
                 {
                     using (StreamReader sr = new StreamReader(datastream))
@@ -1116,11 +1111,9 @@ namespace DALSATIX.Net.Ftp
             long result;
             using (FtpWebResponse response = (FtpWebResponse)ftp.GetResponse())
             {
-                long size = response.ContentLength;
+                result = response.ContentLength;
 
                 response.Close();
-
-                result = size;
             }
 
             return result;
@@ -1136,11 +1129,9 @@ namespace DALSATIX.Net.Ftp
             long result;
             using (FtpWebResponse response = (FtpWebResponse)await ftp.GetResponseAsync())
             {
-                long size = response.ContentLength;
+                result = response.ContentLength;
 
                 response.Close();
-
-                result = size;
             }
 
             return result;
@@ -1190,13 +1181,13 @@ namespace DALSATIX.Net.Ftp
         {
             get
             {
-                return _Password;
+                return m_password;
             }
             set
             {
-                _Password = value;
+                m_password = value;
             }
-        } string _Password;
+        } string m_password;
 
         /// <summary>
         /// Gets or sets the current directory

@@ -7,21 +7,21 @@ namespace DALSATIX.Net.Ftp
     /// </summary>
     public class ProgressEventArgs : EventArgs
     {
-        private long _Completed;
+        private long m_completed;
         public long Completed
         {
             get
             {
-                return _Completed;
+                return m_completed;
             }
         }
 
-        private long _Total;
+        private long m_total;
         public long Total
         {
             get
             {
-                return _Total;
+                return m_total;
             }
         }
 
@@ -31,8 +31,8 @@ namespace DALSATIX.Net.Ftp
         /// </summary>
         public ProgressEventArgs(long completed, long total)
         {
-            _Completed = completed;
-            _Total = total;
+            m_completed = completed;
+            m_total = total;
         }
     }
 }

@@ -91,7 +91,7 @@ namespace DALSATIX
         }
 
         public static byte[] ToBytes(string text) {
-            var bytes = new byte[(text.Length - 1) + 1];
+            var bytes = new byte[text.Length];
             var end   = text.Length - 1;
 
             for (var i = 0; i <= end; i++){ bytes[i] = (byte) Strings.Asc(text[i]); }
@@ -442,7 +442,7 @@ namespace DALSATIX
                         encStream.Write(plainTextBytes, 0, plainTextBytes.Length);
                         encStream.FlushFinalBlock();
                         
-                        var encryptedBytes = new byte[(ms.Length - 1) + 1];
+                        var encryptedBytes = new byte[ms.Length];
                         
                         ms.Position = 0L;
                         ms.Read(encryptedBytes, 0, (int) ms.Length);
@@ -474,13 +474,13 @@ namespace DALSATIX
                         encStream.Write(enc, 0, enc.Length);
                         encStream.FlushFinalBlock();
                         
-                        var encryptedBytes = new byte[(ms.Length - 1) + 1];
+                        var decryptedBytes = new byte[ms.Length];
                         
                         ms.Position = 0L;
-                        ms.Read(encryptedBytes, 0, (int) ms.Length);
+                        ms.Read(decryptedBytes, 0, (int) ms.Length);
                         encStream.Close();
                         
-                        val = Encoding.UTF8.GetString(encryptedBytes);
+                        val = Encoding.UTF8.GetString(decryptedBytes);
 
                         return val;
                     }

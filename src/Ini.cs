@@ -24,12 +24,10 @@ namespace DALSATIX
             {
                 m_ini = "";
                 m_sections = new Dictionary<string, Dictionary<string, string>>();
-                m_ini = "";
             }
 
             public Ini(string text) // | Construct using existing file.
             {
-                m_ini = "";
                 m_sections = new Dictionary<string, Dictionary<string, string>>();
                 m_ini = text;
                 Parse();
@@ -123,7 +121,6 @@ namespace DALSATIX
                                     string value = line.Substring(pEqual + 1, eoLine - pEqual).Trim();
                                     if (value.StartsWith("\""))
                                     {
-                                        int fquote = line.IndexOf("\"", (pEqual + 1));
                                         eoLine = line.LastIndexOf("\"");
                                         value = line.Substring(pEqual + 1, eoLine - pEqual).Trim();
                                         if (value.Contains("\" , \""))

@@ -902,21 +902,21 @@ namespace DALSATIX.Net
                 item = item.Trim();
                 if (item.NotEmpty())
                 {
-                    string value_;
+                    string address;
                     if (item.IndexOf("<") > -1) // quando manda la mail a google, nn ce la fa con questa formattazionde <>. Ne metto solo il valore
                     {
                         int idx = item.IndexOf("<");
-                        value_ = item.Substring(idx + 1, item.Length - (idx + 1) - 1);
+                        address = item.Substring(idx + 1, item.Length - (idx + 1) - 1);
                     }
                     else
-                        value_ = item;
+                        address = item;
 
-                    if (value_ != null)
+                    if (address != null)
                     {
                         if (result == null)
-                            result = string.Format("{0};", value_);
+                            result = string.Format("{0};", address);
                         else
-                            result += string.Format(" {0};", value_);
+                            result += string.Format(" {0};", address);
                     }
                 }
             }
@@ -936,21 +936,21 @@ namespace DALSATIX.Net
                 item = item.Trim();
                 if (item.NotEmpty())
                 {
-                    string value_;
+                    string name;
                     if (item.IndexOf("<") > -1)
                     {
                         int idx = item.IndexOf("<");
-                        value_ = item.Substring(0, idx).Trim();
+                        name = item.Substring(0, idx).Trim();
                     }
                     else
-                        value_ = item;
+                        name = item;
 
-                    if (value_ != null)
+                    if (name != null)
                     {
                         if (result == null)
-                            result = string.Format("{0};", value_);
+                            result = string.Format("{0};", name);
                         else
-                            result += string.Format(" {0};", value_);
+                            result += string.Format(" {0};", name);
                     }
                 }
             }

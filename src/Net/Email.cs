@@ -542,8 +542,9 @@ namespace DALSATIX.Net
 
                     // create a unique user token to be passed in as the second parameter
                     // to the SendAsync method. the call to SendCompleted will include the
-                    // user token so it can be used to indentify the call and hold its result
-                    var userState = new TaskCompletionSource<bool>();
+                    // user token so it can be used to indentify the call and hold its result;
+                    // this method resumes on its own thread, not inside the callback
+                    var userState = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 
                     try
                     {
@@ -551,15 +552,9 @@ namespace DALSATIX.Net
 
                         // sending message
                         client.SendAsync(message, userState);
-                        // This polls every 100 ms until the completion callback completes this
-                        // call's own token, so a send running at the same time cannot change it.
-                        do
-                        {
-                            await Task.Delay(100);
-                        }
-                        while (!userState.Task.IsCompleted);
-
-                        var isSuccess = userState.Task.Result;
+                        // This waits until the completion callback completes this call's own
+                        // token, so a send running at the same time cannot change it.
+                        var isSuccess = await userState.Task;
 
                         #endregion
 
@@ -582,7 +577,7 @@ namespace DALSATIX.Net
             // get the unique identifier for this asynchronous operation
             var userState = (TaskCompletionSource<bool>)e.UserState;
             // This runs when the send finishes. The token is completed last, after m_error,
-            // because the polling loop in SendAsync stops as soon as it sees the token completed.
+            // because SendAsync goes on as soon as the token is completed.
             m_canceled = e.Cancelled;
 
             // Any error, including a failed delivery, gives false. The error text is kept in
